@@ -89,7 +89,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                     return OrderState.Submitted;
 
                 case GF.Api.Values.Orders.OrderState.Working:
-                    return OrderState.Filled;
+                    return OrderState.PartFilled;
 
                 case GF.Api.Values.Orders.OrderState.None:
                 case GF.Api.Values.Orders.OrderState.Rejected:
@@ -100,7 +100,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                     return OrderState.Cancelled;
 
                 case GF.Api.Values.Orders.OrderState.Completed:
-                    return OrderState.PartFilled;
+                    return OrderState.Filled;
 
                 // A state not listed here throws, so that order cannot be sent to the host.
                 default:
