@@ -52,8 +52,7 @@ namespace GF.Api
                               TotalBalance = new Balance
                                              {
                                                  Currency = new Currency { Name = currency, CurrentPrice = rate, IsDefault = currency == "USD" },
-                                                 Cash = cash,
-                                                 NetLiquidatingValue = cash
+                                                 Cash = cash
                                              }
                           };
             Accounts.m_accounts.Add(account);
