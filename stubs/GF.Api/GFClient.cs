@@ -46,7 +46,7 @@ namespace GF.Api
         {
             var account = new Account
                           {
-                              ID = Accounts.Get().Count + 1,
+                              ID = Accounts.m_accounts.Count + 1,
                               Spec = spec,
                               ClearingHouse = new ClearingHouse { Name = clearingHouse },
                               TotalBalance = new Balance
