@@ -202,7 +202,7 @@ namespace GF.Api
 
         public void ModifyOrder(ModifyOrderDraft draft)
         {
-            var order = m_orders.First(x => x.ID.Value == draft.OrderID.Value);
+            var order = Find(draft.OrderID.Value);
             // Only a working order takes a replace.
             var working = order.CurrentState == OrderState.Working;
             if (working)
@@ -219,10 +219,12 @@ namespace GF.Api
 
         public void CancelOrder(OrderID id, SubmissionType submissionType)
         {
-            var order = m_orders.First(x => x.ID.Value == id.Value);
+            var order = Find(id.Value);
             order.CurrentState = OrderState.Cancelled;
             OrderStateChanged?.Invoke(m_client, new OrderStateChangedEventArgs { Order = order });
         }
+
+        Order Find(int id) => m_orders.First(x => x.ID.Value == id);
 
         internal Order Add(Order order)
         {
@@ -233,7 +235,7 @@ namespace GF.Api
 
         internal Fill Fill(int orderId, int quantity, double price)
         {
-            var order = m_orders.First(x => x.ID.Value == orderId);
+            var order = Find(orderId);
             var fill = new Fill { ID = new FillID { Value = ++m_lastFillId }, Contract = order.Contract, Quantity = quantity, Price = price, Timestamp = DateTime.Now };
             order.Fills.Add(fill);
             OrderFilled?.Invoke(m_client, new OrderFilledEventArgs { Order = order, Fill = fill });
