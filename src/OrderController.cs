@@ -73,9 +73,20 @@ namespace eSignal.Desktop.Trading.WelveNia
                         return;
                     }
 
-                    // First throws when no account has a matching spec.
-                    var account = m_gfClient.Accounts.Get().First(x => x.Spec == order.Account);
+                    var account = m_gfClient.Accounts.Get().FirstOrDefault(x => x.Spec == order.Account);
+                    if (account == null)
+                    {
+                        request.Failed($"Account '{order.Account}' is unknown.");
+                        return;
+                    }
+
                     var contract = m_gfClient.Contracts.Get(order.Symbol);
+                    if (contract == null)
+                    {
+                        request.Failed($"Symbol '{order.Symbol}' is unknown.");
+                        return;
+                    }
+
                     // A new GUID is sent as the order comments so that OnOrderConfirmed can tie
                     // the confirmation back to this request.
                     var comments = System.Guid.NewGuid().ToString();

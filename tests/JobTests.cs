@@ -107,6 +107,10 @@ namespace Tests
             var order = s.Sent<OrderData>().Single();
             Assert.Equal(("1", "A1", OrderAction.Buy, OrderState.PartFilled, OrderExpiry.GTC, 2), (order.Id, order.Account, order.Action, order.State, order.Expiry, order.TotalQuantity));
             Assert.Equal((GfOrderType.StopLimit, 98.0, 99.0), ((GfOrderType)order.Type.Value, order.StopPrice.Value, order.LimitPrice.Value));
+
+            // An account or symbol that the broker doesn't know fails the request.
+            Assert.Equal("Failed Account 'Z9' is unknown.", s.Place(GfOrderType.Market, 1, OrderExpiry.DAY, null, null, account: "Z9"));
+            Assert.Equal("Failed Symbol 'NQZ6' is unknown.", s.Place(GfOrderType.Market, 1, OrderExpiry.DAY, null, null, symbol: "NQZ6"));
         }
 
         [Fact]

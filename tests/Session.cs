@@ -47,10 +47,10 @@ namespace Tests
             Assert.Equal((nameof(SendMessage), (object)message), Calls[index + 1]);
         }
 
-        public string Place(GfOrderType type, int quantity, OrderExpiry expiry, double? stop, double? limit)
+        public string Place(GfOrderType type, int quantity, OrderExpiry expiry, double? stop, double? limit, string account = "A1", string symbol = "ESZ6")
         {
-            var order = Order(null, type, quantity, expiry, stop, limit);
-            order.Account = "A1";
+            var order = Order(null, type, quantity, expiry, stop, limit, symbol);
+            order.Account = account;
             return Request(r => Plugin.PlaceOrderAsync(order, r));
         }
 
@@ -59,8 +59,8 @@ namespace Tests
 
         public string Cancel(string id) => Request(r => Plugin.CancelOrderAsync(id, r));
 
-        static GFPlugin.OrderData Order(string id, GfOrderType type, int quantity, OrderExpiry expiry, double? stop, double? limit) =>
-            new GFPlugin.OrderData(id, "ESZ6") { Type = new OrderType(type), TotalQuantity = quantity, Expiry = expiry, StopPrice = stop, LimitPrice = limit };
+        static GFPlugin.OrderData Order(string id, GfOrderType type, int quantity, OrderExpiry expiry, double? stop, double? limit, string symbol = "ESZ6") =>
+            new GFPlugin.OrderData(id, symbol) { Type = new OrderType(type), TotalQuantity = quantity, Expiry = expiry, StopPrice = stop, LimitPrice = limit };
 
         static string Request(Action<IMethodRequest> call)
         {
