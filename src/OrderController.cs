@@ -332,11 +332,17 @@ namespace eSignal.Desktop.Trading.WelveNia
                 return;
 
             var orderId = e.Order.ID.Value.ToString();
-            // A state change other than Cancelled never completes a cancel request, but the order
-            // is still forwarded below.
+            // Cancelled completes a cancel request, and an order that fills or is rejected first
+            // fails it. Any other state leaves it pending. The order is forwarded below either way.
             if (e.Order.CurrentState == GF.Api.Values.Orders.OrderState.Cancelled && m_cancelingOrders.ContainsKey(orderId))
             {
                 m_cancelingOrders[orderId].Succeeded(orderId);
+                m_cancelingOrders.Remove(orderId);
+            }
+            else if ((e.Order.CurrentState == GF.Api.Values.Orders.OrderState.Completed || e.Order.CurrentState == GF.Api.Values.Orders.OrderState.Rejected) &&
+                     m_cancelingOrders.ContainsKey(orderId))
+            {
+                m_cancelingOrders[orderId].Failed($"Order '{orderId}' already in state: {e.Order.CurrentState}");
                 m_cancelingOrders.Remove(orderId);
             }
             var order = e.Order.ToESignalOrder();
