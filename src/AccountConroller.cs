@@ -36,7 +36,16 @@ namespace eSignal.Desktop.Trading.WelveNia
                 foreach (var account in accounts)
                 {
                     m_accounts.Add(account.Spec);
-                    AccountsInfoChanged(account);
+                    // An account whose record can't be built is left out and told of, so the
+                    // rest of the batch is still sent.
+                    try
+                    {
+                        AccountsInfoChanged(account);
+                    }
+                    catch (InteractiveData.eSignalDesktop.Trading.Exceptions.Exception ex)
+                    {
+                        m_pluginHost.SendMessage(ex.Message);
+                    }
                 }
 
                 // Sent only after every account has been reported, which marks the end of the

@@ -85,9 +85,12 @@ namespace Tests
         {
             var s = new Session();
             s.Client.AddAccount("C3", "CHF", 0.9, 100, "CH1");
-            var error = Assert.Throws<InteractiveData.eSignalDesktop.Trading.Exceptions.Exception>(() => s.Connect());
-            Assert.Equal("Unsupported currency: CHF", error.Message);
-            Assert.Equal("A1", s.Sent<AccountData>().Single().Spec);
+            s.Client.AddAccount("B2", "EUR", 1.08, 500, "CH2");
+            s.Connect();
+            // That account is left out and told of; the rest of the batch is still sent.
+            s.AssertHistory("SendAccount", 2, "EndAccountHistory", "Accounts information received");
+            Assert.Equal(new[] { "A1", "B2" }, s.Sent<AccountData>().Select(x => x.Spec));
+            Assert.Contains((nameof(s.SendMessage), (object)"Unsupported currency: CHF"), s.Calls);
         }
 
         [Fact]
