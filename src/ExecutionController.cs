@@ -40,7 +40,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                                                         Exchange = fill.Contract.Exchange.Name,
                                                         Price = fill.Price,
                                                         Buy = order.Side == OrderSide.Buy || order.Side == OrderSide.BuyCover,
-                                                        Time = fill.Timestamp
+                                                        Time = fill.Timestamp.ToUniversalTime()
                                                     };
                                 m_pluginHost.SendExecution(executionData);
                             }
@@ -61,7 +61,7 @@ namespace eSignal.Desktop.Trading.WelveNia
         }
 
         /// <summary>
-        /// Live fills have their timestamp converted to UTC. History fills pass it on unchanged.
+        /// Live fills have their timestamp converted to UTC, as history fills do.
         /// </summary>
         void OnExecution(IGFClient client, OrderFilledEventArgs e)
         {

@@ -89,7 +89,7 @@ namespace Tests
             s.Connect();
             s.AssertHistory("SendExecution", 2, "EndExecutionHistory", "Executions information received");
             var execution = s.Sent<ExecutionData>().First();
-            Assert.Equal(("2", "ESZ6", "2", "A1", "CME", false, time), (execution.Id, execution.Symbol, execution.Order, execution.Account, execution.Exchange, execution.Buy, execution.Time));
+            Assert.Equal(("2", "ESZ6", "2", "A1", "CME", false, time.ToUniversalTime()), (execution.Id, execution.Symbol, execution.Order, execution.Account, execution.Exchange, execution.Buy, execution.Time));
 
             // A live fill goes out with its time in UTC; filled in full, the order is Filled.
             s.Place(GfOrderType.Market, 1, OrderExpiry.DAY, null, null);
