@@ -32,8 +32,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                 if (!m_gfClient.Connection.Aggregate.IsConnected)
                     return;
 
-                var accounts = m_gfClient.Accounts.Get();
-                foreach (var account in accounts)
+                foreach (var account in m_gfClient.Accounts.Get())
                 {
                     m_accounts.Add(account.Spec);
                     // An account whose record can't be built is left out and told of, so the

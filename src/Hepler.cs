@@ -110,8 +110,7 @@ namespace eSignal.Desktop.Trading.WelveNia
 
         public static GF.Api.Values.Orders.OrderSide GfApiOrderSide(this OrderData order)
         {
-            var action = order.Action;
-            switch (action)
+            switch (order.Action)
             {
                 case OrderAction.Buy:
                     return GF.Api.Values.Orders.OrderSide.Buy;
@@ -169,8 +168,7 @@ namespace eSignal.Desktop.Trading.WelveNia
 
         public static OrderData ToESignalOrder(this IOrder gfOrder)
         {
-            var id = gfOrder.ID.Value;
-            var esignalOrder = new GFPlugin.OrderData(id.ToString(), gfOrder.Contract.Symbol)
+            var esignalOrder = new GFPlugin.OrderData(gfOrder.ID.Value.ToString(), gfOrder.Contract.Symbol)
                                {
                                    Account = gfOrder.Account.Spec,
                                    Action = gfOrder.eSignalOrderAction(),

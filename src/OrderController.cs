@@ -42,8 +42,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                     {
                         if (order.Type != GF.Api.Values.Orders.OrderType.CompoundMarketOrder)
                         {
-                            var esignalOrder = order.ToESignalOrder();
-                            m_pluginHost.SendOrder(esignalOrder);
+                            m_pluginHost.SendOrder(order.ToESignalOrder());
                         }
                     }
 
@@ -115,7 +114,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                         draft.WithPrice(order.LimitPrice.Value);
                     }
 
-                    OrderDraft orderDraft = null;
+                    OrderDraft orderDraft;
                     try
                     {
                         orderDraft = draft.Build();
@@ -297,8 +296,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                 m_placingOrders[order.Comments].Succeeded(order.ID.Value.ToString());
                 m_placingOrders.Remove(order.Comments);
             }
-            var esignalOrder = order.ToESignalOrder();
-            m_pluginHost.SendOrder(esignalOrder);
+            m_pluginHost.SendOrder(order.ToESignalOrder());
         }
 
         void ModificationConfirmed(IGFClient client, GF.Api.Orders.Commands.CommandUpdatedEventArgs e)
@@ -345,8 +343,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                 m_cancelingOrders[orderId].Failed($"Order '{orderId}' already in state: {e.Order.CurrentState}");
                 m_cancelingOrders.Remove(orderId);
             }
-            var order = e.Order.ToESignalOrder();
-            m_pluginHost.SendOrder(order);
+            m_pluginHost.SendOrder(e.Order.ToESignalOrder());
         }
     }
 }

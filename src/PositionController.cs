@@ -22,8 +22,7 @@ namespace eSignal.Desktop.Trading.WelveNia
                 if (!m_gfClient.Connection.Aggregate.IsConnected)
                     return;
 
-                var accounts = m_gfClient.Accounts.Get();
-                foreach (var account in accounts)
+                foreach (var account in m_gfClient.Accounts.Get())
                     PositionsChanged(account);
 
                 m_pluginHost.EndPositionHistory();
