@@ -207,20 +207,20 @@ namespace eSignal.Desktop.Trading.WelveNia
 
             // The null-conditional chain makes the test false when any link is null, so legs are
             // added only for a custom compound that has legs.
-            if (gfOrder?.CustomCompound?.Legs?.Count > 0)
+            if (gfOrder.CustomCompound?.Legs?.Count > 0)
             {
                 // The three arrays are parallel, so index i in each one describes the same leg.
                 var symbols = new List<string>();
-                var totalQuantities = new List<int>();
+                var quantities = new List<int>();
                 var actions = new List<OrderAction>();
                 foreach (var leg in gfOrder.CustomCompound.Legs)
                 {
                     symbols.Add(leg.Contract.Symbol);
-                    totalQuantities.Add(leg.Quantity);
+                    quantities.Add(leg.Quantity);
                     actions.Add(leg.Side.eSignalOrderAction());
                 }
                 esignalOrder.LegSymbols = symbols.ToArray();
-                esignalOrder.LegQuantities = totalQuantities.ToArray();
+                esignalOrder.LegQuantities = quantities.ToArray();
                 esignalOrder.LegActions = actions.ToArray();
             }
 
